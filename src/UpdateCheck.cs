@@ -26,7 +26,8 @@ internal static class UpdateCheck
 		try
 		{
 			using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
-			var json = await http.GetStringAsync(FeedUrl, cts.Token).ConfigureAwait(false);
+			using var response = await http.GetAsync(FeedUrl, cts.Token).ConfigureAwait(false);
+			var json = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().ConfigureAwait(false);
 			// Case-insensitive matching lets "Version" or "VERSION" in the feed still bind.
 			var info = JsonSerializer.Deserialize<FeedInfo>(json,
 				new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
