@@ -8,7 +8,8 @@ namespace Ixrelia.Shell.Tests;
 
 /// <summary>
 /// Gives each test its own LocalApplicationData (Mono reads XDG_DATA_HOME) and a Windows Forms
-/// synchronization context, so window.json and shell.log of the user stay alone.
+/// synchronization context, so window.json and shell.log of the user stay alone; the stand-in for
+/// ixrelia.exe starts well unless a test says otherwise.
 /// </summary>
 public abstract class ShellTest
 {
@@ -17,6 +18,7 @@ public abstract class ShellTest
 	protected ShellTest()
 	{
 		Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataDir);
+		Environment.SetEnvironmentVariable("IXRELIA_STUB_FAIL", null);
 		SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 	}
 
