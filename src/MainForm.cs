@@ -10,7 +10,8 @@ namespace Ixrelia.Shell;
 
 /// <summary>
 /// The shell's main window, which opens where it was last closed. Hosting mode: it starts
-/// ixrelia.exe, the local server, and keeps StartupPanel over the window until the server answers.
+/// ixrelia.exe, the local server, and keeps StartupPanel over the window until the server answers;
+/// a banner at the top tells of a newer version that the update feed names.
 /// </summary>
 internal sealed class MainForm : Form
 {
@@ -44,6 +45,35 @@ internal sealed class MainForm : Form
 	{
 		base.OnLoad(e);
 		_ = ConnectAsync();
+		_ = ShowUpdateBannerAsync();
+	}
+
+	private async Task ShowUpdateBannerAsync()
+	{
+		var info = await UpdateCheck.CheckAsync(_http);
+		if (info is null)
+		{
+			return;
+		}
+		var banner = new LinkLabel
+		{
+			Text = $"Ixrelia {info.Version} is available" + (string.IsNullOrWhiteSpace(info.Notes) ? "" : $" — {info.Notes}"),
+			Dock = DockStyle.Top,
+			AutoSize = true,
+		};
+		banner.LinkClicked += (_, _) =>
+		{
+			try
+			{
+				Process.Start(info.Url);
+			}
+			catch
+			{
+				// Not opening the download page should never affect the app itself.
+			}
+		};
+		// Added after the fill-docked StartupPanel, so the banner takes the top and the panel the rest.
+		Controls.Add(banner);
 	}
 
 	/// <summary>
@@ -54,6 +84,11 @@ internal sealed class MainForm : Form
 	{
 		if (!await AnswersAsync())
 		{
+			// The window may have been closed while the address was asked.
+			if (IsDisposed)
+			{
+				return;
+			}
 			_startup.ShowLoading("Opening Ixrelia…", "Starting the local server.");
 			try
 			{
@@ -71,6 +106,10 @@ internal sealed class MainForm : Form
 			var until = DateTime.UtcNow.AddSeconds(60);
 			while (!await AnswersAsync())
 			{
+				if (IsDisposed)
+				{
+					return;
+				}
 				if (_server.HasExited)
 				{
 					// Waiting again lets the last lines of its output reach the log first.

@@ -12,7 +12,8 @@ namespace Ixrelia.Shell;
 /// </summary>
 internal static class UpdateCheck
 {
-	private const string FeedUrl = "https://updates.example/windows-latest.json";
+	private static string FeedUrl =>
+		Environment.GetEnvironmentVariable("IXRELIA_UPDATE_FEED") ?? "https://updates.example/windows-latest.json";
 
 	public sealed class FeedInfo
 	{

@@ -16,38 +16,35 @@ public class StartupTests : ShellTest
 	[Fact]
 	public void PanelGoesOnceServerAnswersAndServerEndsWithWindow()
 	{
-		Process server;
-		using (var form = new MainForm())
+		Process? server = null;
+		InWindow(form =>
 		{
-			form.Show();
 			WaitFor(() => !Panel(form).Visible);
 			server = (Process)typeof(MainForm).GetField("_server", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(form);
-			form.Close();
-		}
-		Assert.True(server.WaitForExit(5000));
+		});
+		Assert.True(server!.WaitForExit(5000));
 	}
 
 	[Fact]
 	public void CrashShowsErrorThenTryAgainGoesOn()
 	{
 		Environment.SetEnvironmentVariable("IXRELIA_STUB_FAIL", "missing runtime");
-		using var form = new MainForm();
-		form.Show();
-		WaitFor(() => Retry(form).Visible);
-		var log = File.ReadAllText(ShellLog.LogFilePath);
-		Assert.Contains("missing runtime", log);
-		Assert.Contains("code 1", log);
+		InWindow(form =>
+		{
+			WaitFor(() => Retry(form).Visible);
+			var log = File.ReadAllText(ShellLog.LogFilePath);
+			Assert.Contains("missing runtime", log);
+			Assert.Contains("code 1", log);
 
-		Environment.SetEnvironmentVariable("IXRELIA_STUB_FAIL", null);
-		Retry(form).PerformClick();
-		WaitFor(() => !Panel(form).Visible);
+			Environment.SetEnvironmentVariable("IXRELIA_STUB_FAIL", null);
+			Retry(form).PerformClick();
+			WaitFor(() => !Panel(form).Visible);
+		});
 	}
 
 	[Fact]
 	public void MissingServerShowsError()
 	{
-		using var form = new MainForm(Path.Combine(DataDir, "ixrelia.exe"));
-		form.Show();
-		WaitFor(() => Retry(form).Visible);
+		InWindow(form => WaitFor(() => Retry(form).Visible), Path.Combine(DataDir, "ixrelia.exe"));
 	}
 }

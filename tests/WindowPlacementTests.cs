@@ -9,15 +9,8 @@ public class WindowPlacementTests : ShellTest
 	[Fact]
 	public void NextWindowOpensWhereTheLastOneClosed()
 	{
-		using (var first = new MainForm())
-		{
-			first.Show();
-			first.Bounds = new Rectangle(40, 50, 700, 500);
-			first.Close();
-		}
-		using var next = new MainForm();
-		next.Show();
-		Assert.Equal(new Rectangle(40, 50, 700, 500), next.Bounds);
+		InWindow(form => form.Bounds = new Rectangle(40, 50, 700, 500));
+		InWindow(form => Assert.Equal(new Rectangle(40, 50, 700, 500), form.Bounds));
 	}
 
 	[Theory]
