@@ -10,9 +10,8 @@ namespace Ixrelia.Shell.Tests;
 
 /// <summary>
 /// Gives each test its own LocalApplicationData (Mono reads XDG_DATA_HOME), so window.json and
-/// shell.log of the user stay alone; the stand-in for
-/// ixrelia.exe starts well and the update feed is one on this machine that does not answer, unless a
-/// test says otherwise.
+/// shell.log of the user stay alone; the stand-in for ixrelia.exe starts well and the update feed is
+/// one on this machine that does not answer, unless a test says otherwise.
 /// </summary>
 public abstract class ShellTest
 {
