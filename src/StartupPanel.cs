@@ -10,7 +10,7 @@ namespace Ixrelia.Shell;
 /// scan) or broken (missing runtime) used to leave the user staring at a frozen,
 /// white window with no indication of what to do.
 ///
-/// This is a plain topmost panel rather than a Windows + Forms overlay: the
+/// This is a plain topmost panel rather than a separate overlay window: the
 /// WebView2 control is a child HWND, so a WinForms control docked over it always
 /// paints on top of it, with no Z-order or airspace juggling.
 /// </summary>
