@@ -12,10 +12,10 @@ public class UpdateTests : ShellTest
 	/// <summary>Serves one answer on 127.0.0.1 and points IXRELIA_UPDATE_FEED at it.</summary>
 	private static void ServeFeed(int status, string body)
 	{
-		var port = new TcpListener(IPAddress.Loopback, 0);
-		port.Start();
-		var address = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-		port.Stop();
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		var address = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+		probe.Stop();
 		var listener = new HttpListener();
 		listener.Prefixes.Add(address);
 		listener.Start();
