@@ -175,7 +175,7 @@ internal sealed class MainForm : Form
 		_startup.ShowError("Ixrelia could not start", reason);
 	}
 
-	private static int FreePort()
+	internal static int FreePort()
 	{
 		var listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();

@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -12,10 +11,7 @@ public class UpdateTests : ShellTest
 	/// <summary>Serves one answer on 127.0.0.1 and points IXRELIA_UPDATE_FEED at it.</summary>
 	private static void ServeFeed(int status, string body)
 	{
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		var address = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-		probe.Stop();
+		var address = $"http://127.0.0.1:{MainForm.FreePort()}/";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(address);
 		listener.Start();
